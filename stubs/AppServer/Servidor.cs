@@ -116,7 +116,7 @@ namespace AppServer
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             this.Sesion();
-            return Paquete(Consulta("SELECT * FROM " + Nombre(ProviderName) + " WHERE 0"));
+            return Paquete(Vacia(ProviderName));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
@@ -271,12 +271,20 @@ namespace AppServer
         }
 
         /// <summary>
+        /// The provider's table with its columns and no rows.
+        /// </summary>
+        private static DataTable Vacia(string proveedor)
+        {
+            return Consulta("SELECT * FROM " + Nombre(proveedor) + " WHERE 0");
+        }
+
+        /// <summary>
         /// The quoted name of the provider's first column, which AS_RowRequest and AS_DataRequest
         /// match.
         /// </summary>
         private static string Primera(string proveedor)
         {
-            return Nombre(Consulta("SELECT * FROM " + Nombre(proveedor) + " WHERE 0").Columns[0].ColumnName);
+            return Nombre(Vacia(proveedor).Columns[0].ColumnName);
         }
     }
 }
