@@ -17,7 +17,7 @@ namespace KSoSeydeBD
     {
         /// <summary>
         /// Replaced on every Set_Appserver call, including the reconnects done by InicializaServer.
-        /// The old channel is not closed there.
+        /// The old channel is aborted there.
         /// </summary>
         private ServiceReference.IKSoSeydeWCF com;
         /// <summary>
@@ -494,14 +494,14 @@ namespace KSoSeydeBD
         }
 
         /// <summary>
-        /// Only the result 1 from the repeated login is treated as failure and raised with the
-        /// server's text. Because ProgramLogin returns 0 on its own connection failures, a
-        /// reconnect that cannot reach the server passes silently and the next call fails instead.
+        /// The result 1 from the repeated login is raised with the server's text. ProgramLogin
+        /// returns 0 on its own connection failures, with 0 in place of the data, so a reconnect
+        /// that cannot reach the server is raised with that failure's message.
         /// </summary>
         private void InicializaServer()
         {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1 || this.g_data_out is int)
             {
                 throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
             }
@@ -560,6 +560,10 @@ namespace KSoSeydeBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (this.com != null)
+            {
+                ((ICommunicationObject)this.com).Abort();
+            }
             com = (ServiceReference.IKSoSeydeWCF)(new ServiceWrapper<ServiceReference.IKSoSeydeWCF>(valueA, valueB).Channel);
         }
 
