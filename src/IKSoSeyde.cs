@@ -14,7 +14,7 @@ namespace KSoSeydeBD
         /// <summary>
         /// Must be called first; every other member uses the channel it creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// Returns the server's status code. The bridge treats 1 as a failed login when it

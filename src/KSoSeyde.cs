@@ -36,8 +36,8 @@ namespace KSoSeydeBD
         /// Endpoint settings from the last Set_Appserver call, reused as they stand to rebuild the
         /// channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Retries once after a dropped connection or a timeout. The retry is outside the try, so a
@@ -500,7 +500,7 @@ namespace KSoSeydeBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1 || this.g_data_out is int)
             {
                 throw new System.Runtime.InteropServices.COMException(this.g_Txterror);
@@ -555,16 +555,16 @@ namespace KSoSeydeBD
         /// Stores the values first so a later reconnect can rebuild the same channel. The channel
         /// comes from ServiceWrapper and is cast to the contract interface.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (this.com != null)
             {
                 ((ICommunicationObject)this.com).Abort();
             }
-            com = (ServiceReference.IKSoSeydeWCF)(new ServiceWrapper<ServiceReference.IKSoSeydeWCF>(valueA, valueB).Channel);
+            com = (ServiceReference.IKSoSeydeWCF)(new ServiceWrapper<ServiceReference.IKSoSeydeWCF>(host, port).Channel);
         }
 
         /// <summary>
