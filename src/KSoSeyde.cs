@@ -1,10 +1,8 @@
 namespace KSoSeydeBD
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using KactusDiscovery;
-    using System.Security.Cryptography;
     using System.ServiceModel;
 
     /// <summary>
@@ -447,8 +445,7 @@ namespace KSoSeydeBD
             try
             { 
                 object[] o = ((object[])pDataIN);
-                int num = this.com.GenerarRMT(o);
-                return num;
+                return this.com.GenerarRMT(o);
             }
             catch (FaultException e)
             {
@@ -553,7 +550,7 @@ namespace KSoSeydeBD
 
         /// <summary>
         /// Stores the values first so a later reconnect can rebuild the same channel. The channel
-        /// comes from ServiceWrapper and is cast to the contract interface.
+        /// comes from ServiceWrapper.
         /// </summary>
         public void Set_Appserver(string host, string port)
         {
@@ -564,7 +561,7 @@ namespace KSoSeydeBD
             {
                 ((ICommunicationObject)this.com).Abort();
             }
-            com = (ServiceReference.IKSoSeydeWCF)(new ServiceWrapper<ServiceReference.IKSoSeydeWCF>(host, port).Channel);
+            com = new ServiceWrapper<ServiceReference.IKSoSeydeWCF>(host, port).Channel;
         }
 
         /// <summary>
