@@ -45,14 +45,14 @@ namespace KSoSeydeBD
         {
             try
             {
-                object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM caller receives a variant it can
                 // test instead of an empty reference.
-                if (obj2 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (FaultException e)
             {
@@ -63,22 +63,22 @@ namespace KSoSeydeBD
                 // Rebuilds the channel and logs in again before repeating the same call. Nothing
                 // is cached on the client side to make the repeat idempotent.
                 InicializaServer();
-                object o2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (o2 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return o2;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj4 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj4;
+                return result;
             }
             catch (Exception e)
             {
@@ -112,11 +112,11 @@ namespace KSoSeydeBD
             }
             try
             {
-                object obj2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
                 // Params is reset to an empty string after the call, so the caller never gets the
                 // array the service sent back through ref o.
                 Params = "";
-                return obj2;
+                return result;
             }
             catch (FaultException e)
             {
@@ -125,16 +125,16 @@ namespace KSoSeydeBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
                 Params = "";
-                return obj3;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref o, ref OwnerData);
                 Params = "";
-                return obj4;
+                return result;
             }
             catch (Exception e)
             {
@@ -536,10 +536,10 @@ namespace KSoSeydeBD
                 InicializaServer();
 
                 object[] o2 = ((object[])pDataIN);
-                object[] oOut2;
+                object[] oOut;
 
-                int num = this.com.EjecutarSQL(o2, out oOut2, out pStError);
-                pDataOUT = oOut2;
+                int num = this.com.EjecutarSQL(o2, out oOut, out pStError);
+                pDataOUT = oOut;
                 return num;
             }
             catch (Exception e)
